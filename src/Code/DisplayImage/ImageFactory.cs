@@ -456,6 +456,8 @@ namespace ImageDisplay
             public void ConvertBitmapToTrack(int bitmap_x, int bitmap_y, out double column, out double row)
             {
                 double angle = BitmapFactory.m_atan2_lookup_table[bitmap_y * BitmapFactory.m_bitmap_width_height + bitmap_x];
+                if (angle < 0)
+                    angle += 360;
                 double diff = BitmapFactory.m_sqrt_table[bitmap_y * BitmapFactory.m_bitmap_width_height + bitmap_x];
 
                 double row_val = m_radial_bitmap_scale * diff + m_radial_offset;
@@ -494,13 +496,13 @@ namespace ImageDisplay
 
             public void ConvertBitmapToPolar(double bitmap_x, double bitmap_y, out double angle, out double radius)
             {
-                double diff = new Vector(bitmap_x, bitmap_y).Length * m_radial_bitmap_scale;
-                radius = diff + m_radial_offset;
-
                 double x = m_bitmap_reversion_matrix.M11 * bitmap_x + m_bitmap_reversion_matrix.OffsetX;
                 double y = m_bitmap_reversion_matrix.M22 * bitmap_y + m_bitmap_reversion_matrix.OffsetY;
 
-                angle = Math.Atan2(x, y) * 180 / Math.PI;
+                double diff = new Vector(x, y).Length * m_radial_bitmap_scale;
+                radius = diff + m_radial_offset;
+
+                angle = Math.Atan2(y, x) * 180 / Math.PI;
 
 
             }
