@@ -60,7 +60,7 @@ namespace ImageDisplay
                     System.Drawing.Drawing2D.Matrix rot_mat = new System.Drawing.Drawing2D.Matrix();
                     rot_mat.Translate((float)text_start_diff, (float)text_end_diff, System.Drawing.Drawing2D.MatrixOrder.Append);
                     rot_mat.Translate((float)-middle_start, (float)-middle_end, System.Drawing.Drawing2D.MatrixOrder.Append);
-                    rot_mat.Rotate(angle, System.Drawing.Drawing2D.MatrixOrder.Append);
+                    rot_mat.Rotate(-angle, System.Drawing.Drawing2D.MatrixOrder.Append);
                     rot_mat.Translate((float)middle_start, (float)middle_end, System.Drawing.Drawing2D.MatrixOrder.Append);
                     float repair = size.Height / 2;
                     if (angle > 90 && angle < 270)
@@ -75,6 +75,7 @@ namespace ImageDisplay
                     e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                     e.Graphics.Transform = rot_mat;
+                    e.Graphics.DrawString(text_val, font, pen.Brush, 0, -repair);
                     
                     e.Graphics.Restore(state);
                 }

@@ -277,6 +277,64 @@ namespace ImageDisplay
             Focus();
         }
 
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            if (m_region_selection_callback == null)
+                return;
+
+            if (e.Button == MouseButtons.Left)
+            {
+                m_selecting_region_start = m_selecting_region_end = ConvertDrawingToRadius(e);
+            }
+            else if (e.Button == MouseButtons.Right)
+            {
+                EndRegionSelection(false, double.NaN, double.NaN);
+            }
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            if (m_region_selection_callback != null && !double.IsNaN(m_selecting_region_start) && e.Button == MouseButtons.Left)
+            {
+                m_selecting_region_end = ConvertDrawingToRadius(e);
+                Invalidate();
+            }
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            if (m_region_selection_callback != null && !double.IsNaN(m_selecting_region_start) && e.Button == MouseButtons.Left)
+            {
+                EndRegionSelection(true, m_selecting_region_start, m_selecting_region_end);
+            }
+        }
+
+        /// <summary>
+        /// Radius under the pointer.
+        /// </summary>
+        private double ConvertDrawingToRadius(MouseEventArgs e)
+        {
+            double angle, radius;
+            m_coordinate_converter.ConvertBitmapToPolar(m_ruler.ConvertDrawingToX(e.X), m_ruler.ConvertDrawingToY(e.Y), out angle, out radius);
+            return radius;
+        }
+
+        /// <summary>
+        /// Drops the selection's callback and rectangle, then calls the callback with the result.
+        /// </summary>
+        private void EndRegionSelection(bool selected, double start, double end)
+        {
+            Action<bool, double, double> callback = m_region_selection_callback;
+            m_region_selection_callback = null;
+            m_selecting_region_start = double.NaN;
+            m_selecting_region_end = double.NaN;
+            Invalidate();
+            callback(selected, start, end);
+        }
+
         /// <summary>
         /// Zoom in to a region on the drawing panel about the mouse location. The bitmap pixels then fill this zoomed in screen space.
         /// </summary>

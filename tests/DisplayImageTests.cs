@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using ScanDataLib;
+using Xunit;
+
+namespace ImageDisplay.Tests
+{
+    public class DisplayImageTests
+    {
+        /// <summary>
+        /// Raises the control's own mouse handlers.
+        /// </summary>
+        class MousePanel : DisplayImage
+        {
+            public void Mouse(string handler, MouseButtons button, int x, int y)
+            {
+                MouseEventArgs e = new MouseEventArgs(button, 1, x, y, 0);
+                if (handler == "down")
+                    OnMouseDown(e);
+                else if (handler == "move")
+                    OnMouseMove(e);
+                else
+                    OnMouseUp(e);
+            }
+        }
+
+        public DisplayImageTests()
+        {
+            Host.Start();
+        }
+
+        /// <summary>
+        /// 20 columns by 10 rows of 4000 µm, unrolled.
+        /// </summary>
+        static PanelImage Unrolled()
+        {
+            using (ScanData scan = Host.Scan(10, 20, new float[200]))
+            using (ScaledData scaled = BitmapFactory.ScaleData16Colors(scan, 28, 1))
+                return BitmapFactory.CreateBitmap(scaled);
+        }
+
+        [Fact]
+        public void SetupScanDataShowsTheWholeImageBesideTheRulers()
+        {
+            using (PanelImage image = Unrolled())
+            using (DisplayImage panel = new DisplayImage { Size = new Size(440, 240) })
+            {
+                panel.ShowDisplayRuler(true);
+                panel.SetupScanData(image);
+                Assert.True(panel.CurrentView.Contains(image.Rectangle));
+                Assert.Equal(new Rectangle(40, 0, 400, 200), panel.BitmapView);
+            }
+        }
+
+        [Fact]
+        public void ZoomInShrinksTheViewAroundThePointerAndZoomOutReturnsToTheWholeImage()
+        {
+            using (PanelImage image = Unrolled())
+            using (DisplayImage panel = new DisplayImage { Size = new Size(440, 240) })
+            {
+                panel.SetupScanData(image);
+                Rectangle whole = panel.CurrentView;
+                MouseEventArgs pointer = new MouseEventArgs(MouseButtons.None, 0, 110, 60, 120);
+                panel.ZoomIn(pointer, panel);
+                Assert.True(panel.CurrentView.Width < whole.Width && panel.CurrentView.Height < whole.Height);
+                Assert.True(panel.CurrentView.Contains(5, 2));
+
+                panel.ZoomOut(pointer, panel, image.Width, image.Height);
+                Assert.Equal(image.Rectangle, panel.CurrentView);
+            }
+        }
+
+        [Fact]
+        public void PressDragAndReleaseSelectTheRadiiUnderThePointerAndARightClickCancels()
+        {
+            using (PanelImage image = Unrolled())
+            using (MousePanel panel = new MousePanel { Size = new Size(440, 240) })
+            {
+                panel.SetupScanData(image);
+                List<Tuple<bool, double, double>> results = new List<Tuple<bool, double, double>>();
+                panel.StartFullWidthRectangleSelection((selected, start, end) => results.Add(Tuple.Create(selected, start, end)));
+                // 11 rows shown on 240 pixels: y 24 is row 1.1, y 120 is row 5.5.
+                panel.Mouse("down", MouseButtons.Left, 100, 24);
+                panel.Mouse("move", MouseButtons.Left, 100, 120);
+                panel.Mouse("up", MouseButtons.Left, 100, 120);
+                panel.Mouse("down", MouseButtons.Left, 100, 200);
+                panel.StartFullWidthRectangleSelection((selected, start, end) => results.Add(Tuple.Create(selected, start, end)));
+                panel.Mouse("down", MouseButtons.Left, 100, 24);
+                panel.Mouse("down", MouseButtons.Right, 100, 24);
+
+                Assert.Equal(2, results.Count);
+                Assert.True(results[0].Item1);
+                Assert.Equal(55600, results[0].Item2, 3);
+                Assert.Equal(38000, results[0].Item3, 3);
+                Assert.Equal(Tuple.Create(false, double.NaN, double.NaN), results[1]);
+            }
+        }
+
+        [Fact]
+        public void DisplayImageDegreeDrawsItsLabelsInTheMarginAroundTheCircle()
+        {
+            BitmapFactory.SetCircularBitmapWidthHeight(64);
+            using (ScanData scan = Host.Scan(10, 20, new float[200]))
+            using (PanelImage image = BitmapFactory.CircularizeData(BitmapFactory.ScaleData16Colors(scan, 28, 1), int.MaxValue, true))
+            {
+                int[] white = new int[2];
+                DisplayImage[] panels = { new DisplayImageDegree(), new DisplayImage() };
+                for (int i = 0; i < 2; i++)
+                {
+                    using (Bitmap drawn = new Bitmap(300, 300))
+                    using (DisplayImage panel = panels[i])
+                    {
+                        // The circle's 32 pixel radius is 60 mm: the labels stand 25 mm beyond it.
+                        panel.Size = drawn.Size;
+                        panel.setIdealXYSetupModifiers(-40, 40, 40, -40);
+                        panel.SetupScanData(image);
+                        panel.DrawToBitmap(drawn, new Rectangle(Point.Empty, drawn.Size));
+                        for (int y = 0; y < 300; y++)
+                            for (int x = 0; x < 300; x++)
+                                if (drawn.GetPixel(x, y).ToArgb() == Color.White.ToArgb())
+                                    white[i]++;
+                    }
+                }
+                Assert.True(white[0] > 20);
+                Assert.Equal(0, white[1]);
+            }
+        }
+    }
+}
