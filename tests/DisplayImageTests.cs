@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using ScanDataLib;
 using Xunit;
@@ -14,15 +15,19 @@ namespace ImageDisplay.Tests
         /// </summary>
         class MousePanel : DisplayImage
         {
-            public void Mouse(string handler, MouseButtons button, int x, int y)
+            public void Press(MouseButtons button, int y)
             {
-                MouseEventArgs e = new MouseEventArgs(button, 1, x, y, 0);
-                if (handler == "down")
-                    OnMouseDown(e);
-                else if (handler == "move")
-                    OnMouseMove(e);
-                else
-                    OnMouseUp(e);
+                OnMouseDown(new MouseEventArgs(button, 1, 100, y, 0));
+            }
+
+            public void Drag(int y)
+            {
+                OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, 100, y, 0));
+            }
+
+            public void Release(int y)
+            {
+                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, 100, y, 0));
             }
         }
 
@@ -51,6 +56,13 @@ namespace ImageDisplay.Tests
                 panel.SetupScanData(image);
                 Assert.True(panel.CurrentView.Contains(image.Rectangle));
                 Assert.Equal(new Rectangle(40, 0, 400, 200), panel.BitmapView);
+
+                // 20 mm to 60 mm on 200 pixels: a black tick every 10 mm on the left ruler.
+                using (Bitmap drawn = new Bitmap(440, 240))
+                {
+                    panel.DrawToBitmap(drawn, new Rectangle(Point.Empty, drawn.Size));
+                    Assert.Equal(5, Enumerable.Range(0, 240).Count(y => drawn.GetPixel(37, y).ToArgb() == Color.Black.ToArgb()));
+                }
             }
         }
 
@@ -82,13 +94,13 @@ namespace ImageDisplay.Tests
                 List<Tuple<bool, double, double>> results = new List<Tuple<bool, double, double>>();
                 panel.StartFullWidthRectangleSelection((selected, start, end) => results.Add(Tuple.Create(selected, start, end)));
                 // 11 rows shown on 240 pixels: y 24 is row 1.1, y 120 is row 5.5.
-                panel.Mouse("down", MouseButtons.Left, 100, 24);
-                panel.Mouse("move", MouseButtons.Left, 100, 120);
-                panel.Mouse("up", MouseButtons.Left, 100, 120);
-                panel.Mouse("down", MouseButtons.Left, 100, 200);
+                panel.Press(MouseButtons.Left, 24);
+                panel.Drag(120);
+                panel.Release(120);
+                panel.Press(MouseButtons.Left, 200);
                 panel.StartFullWidthRectangleSelection((selected, start, end) => results.Add(Tuple.Create(selected, start, end)));
-                panel.Mouse("down", MouseButtons.Left, 100, 24);
-                panel.Mouse("down", MouseButtons.Right, 100, 24);
+                panel.Press(MouseButtons.Left, 24);
+                panel.Press(MouseButtons.Right, 24);
 
                 Assert.Equal(2, results.Count);
                 Assert.True(results[0].Item1);
