@@ -92,6 +92,20 @@ namespace ImageDisplay.Tests
                 Assert.Equal(Host.DarkGray.ToArgb(), image.Bitmap.Palette.Entries[15].ToArgb());
                 Assert.Equal(new byte[] { 2, 7, 12, 15, 7, 14, 0, 7 }, Bytes((byte*)image.GetDataArray(), 8));
                 Assert.IsType<BitmapFactory.RectangularBitmapUnitConverter>(image.CoordinateConveter);
+
+                Bitmap bitmap = image.Bitmap;
+                image.Dispose();
+                Assert.Throws<ArgumentException>(() => bitmap.Width);
+            }
+
+            // Three columns: a bitmap's rows are padded to four bytes.
+            using (ScanData scan = Host.Scan(2, 3, 0, 10, 20, 0, 100, -100))
+            using (ScaledData scaled = BitmapFactory.ScaleData16Colors(scan, 28, 1))
+            using (PanelImage image = BitmapFactory.CreateBitmap(scaled))
+            {
+                Assert.Equal(4, image.Stride);
+                Assert.Equal(new byte[] { 2, 7, 12 }, Bytes((byte*)image.GetDataArray(), 3));
+                Assert.Equal(new byte[] { 7, 14, 0 }, Bytes((byte*)image.GetDataArray() + 4, 3));
             }
         }
 
@@ -113,6 +127,16 @@ namespace ImageDisplay.Tests
                 image.CoordinateConveter.ConvertPolarToBitmap(292.5, 45000, out x, out y);
                 Assert.Equal(0, pixels[(int)y * 64 + (int)x]);
                 Assert.Equal(15, pixels[0]);
+            }
+
+            // An odd width: the rows are padded to four bytes.
+            BitmapFactory.SetCircularBitmapWidthHeight(63);
+            using (ScanData scan = Host.Scan(4, 8, readings))
+            using (PanelImage image = BitmapFactory.CircularizeData(BitmapFactory.ScaleData16Colors(scan, 28, 1), int.MaxValue, true))
+            {
+                double x, y;
+                image.CoordinateConveter.ConvertPolarToBitmap(125, 45000, out x, out y);
+                Assert.Equal(14, ((byte*)image.GetDataArray())[(int)y * image.Stride + (int)x]);
             }
         }
     }

@@ -26,6 +26,7 @@ namespace ImageDisplay.Tests
                     converter.ConvertBitmapToPolar(x, y, out angle, out radius);
                     Assert.Equal(135, angle, 6);
                     Assert.Equal(45000, radius, 6);
+                    Assert.Equal(45000, converter.ConvertBitmapToRadius(converter.ConvertRadiusToBitmap(45000)), 6);
 
                     // A column past 180° too; the circular bitmap is read at whole pixels.
                     converter.ConvertTrackToBitmap(6.5, 1.5, out x, out y);

@@ -46,6 +46,15 @@ namespace ImageDisplay.Tests
                 return BitmapFactory.CreateBitmap(scaled);
         }
 
+        static int[] Drawn(DisplayImage panel)
+        {
+            using (Bitmap drawn = new Bitmap(panel.Width, panel.Height))
+            {
+                panel.DrawToBitmap(drawn, new Rectangle(Point.Empty, drawn.Size));
+                return Enumerable.Range(0, drawn.Width * drawn.Height).Select(i => drawn.GetPixel(i % drawn.Width, i / drawn.Width).ToArgb()).ToArray();
+            }
+        }
+
         [Fact]
         public void SetupScanDataShowsTheWholeImageBesideTheRulers()
         {
@@ -62,6 +71,32 @@ namespace ImageDisplay.Tests
                 {
                     panel.DrawToBitmap(drawn, new Rectangle(Point.Empty, drawn.Size));
                     Assert.Equal(5, Enumerable.Range(0, 240).Count(y => drawn.GetPixel(37, y).ToArgb() == Color.Black.ToArgb()));
+                }
+
+                // The rulers turned on after the scan is set up show the same labels.
+                using (DisplayImage later = new DisplayImage { Size = new Size(440, 240) })
+                {
+                    later.SetupScanData(image);
+                    later.ShowDisplayRuler(true);
+                    Assert.Equal(Drawn(panel), Drawn(later));
+                }
+
+                int resized = 0;
+                panel.SizeChanged += (sender, e) => resized++;
+                panel.Size = new Size(340, 240);
+                Assert.Equal(1, resized);
+                Assert.Equal(new Rectangle(40, 0, 300, 200), panel.BitmapView);
+
+                // A bitmap that can't be drawn is left out, and the panel painted once.
+                using (Form form = new Form())
+                {
+                    form.Controls.Add(panel);
+                    form.Show();
+                    int painted = 0;
+                    panel.UpdateDrawing += (graphics, sender) => painted++;
+                    image.Dispose();
+                    panel.Refresh();
+                    Assert.Equal(1, painted);
                 }
             }
         }
@@ -81,6 +116,14 @@ namespace ImageDisplay.Tests
 
                 panel.ZoomOut(pointer, panel, image.Width, image.Height);
                 Assert.Equal(image.Rectangle, panel.CurrentView);
+
+                // Zoomed out past the top and right edges, the view keeps to the image's top.
+                panel.SetupScanData(image);
+                MouseEventArgs top_right = new MouseEventArgs(MouseButtons.None, 0, 430, 10, 120);
+                panel.ZoomIn(top_right, panel);
+                panel.ZoomIn(top_right, panel);
+                panel.ZoomOut(top_right, panel, image.Width, image.Height);
+                Assert.Equal(new Rectangle(6, 0, 14, 7), panel.CurrentView);
             }
         }
 

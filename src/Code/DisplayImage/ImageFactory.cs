@@ -246,7 +246,7 @@ namespace ImageDisplay
             }
             panel_image.Bitmap.Palette = bp;
 
-            for (int i = 0; i < bitmap_width_and_height * bitmap_width_and_height; i++)
+            for (int i = 0; i < panel_image.Stride * bitmap_width_and_height; i++)
                 bitmap_ptr[i] = (byte)(data.Colors.Count - 1);
             int radial_start = (int)data.Scan.Y1;
             double low_start_point, low_end_point;
@@ -270,7 +270,7 @@ namespace ImageDisplay
                             bitmap_ptr[start + bitmap_x] = geom_data_ptr[data.Width * (int)_radius + (int)_angle_bitmap];
                     }
                 }
-                start += bitmap_width_and_height;
+                start += panel_image.Stride;
             }
 
             if (dispose_of_scaled_data)
@@ -491,7 +491,7 @@ namespace ImageDisplay
 
             public double ConvertBitmapToRadius(double diff)
             {
-                return m_bitmap_reversion_matrix.M11 * diff * m_radial_bitmap_scale;
+                return m_bitmap_reversion_matrix.M11 * diff * m_radial_bitmap_scale + m_radial_offset;
             }
 
             public void ConvertBitmapToPolar(double bitmap_x, double bitmap_y, out double angle, out double radius)

@@ -44,27 +44,35 @@ namespace ImageDisplay
 
             m_width = width;
             m_height = height;
-            m_stride = width * size_of;
+            m_stride = (width * size_of + 3) / 4 * 4;
             m_size_of = size_of;
             m_pixel_format = pixel_format;
-            m_data_ptr = Marshal.AllocHGlobal(m_width * m_height * m_size_of);
+            m_data_ptr = Marshal.AllocHGlobal(m_stride * m_height);
             m_bitmap = new System.Drawing.Bitmap(m_width, m_height, m_stride, m_pixel_format, m_data_ptr);
             m_rect = new System.Drawing.Rectangle(0, 0, m_width, m_height);
             m_scan_data = data.Clone();
             m_converter = converter;
         }
 
-        public PanelImage(int width, int height, System.Drawing.Imaging.PixelFormat pixel_format, int size_of, ScanData scan_data, IConvertBitmapCoordinates converter, IntPtr data)
+        public unsafe PanelImage(int width, int height, System.Drawing.Imaging.PixelFormat pixel_format, int size_of, ScanData scan_data, IConvertBitmapCoordinates converter, IntPtr data)
         {
             m_stack_trace = System.Environment.StackTrace.ToString();
 
 
             m_width = width;
             m_height = height;
-            m_stride = width * size_of;
+            m_stride = (width * size_of + 3) / 4 * 4;
             m_size_of = size_of;
             m_pixel_format = pixel_format;
             m_data_ptr = data;
+            if (m_stride != width * size_of)
+            {
+                // A bitmap's rows are a multiple of four bytes: move the packed rows into such rows.
+                m_data_ptr = Marshal.AllocHGlobal(m_stride * m_height);
+                for (int row = 0; row < m_height; row++)
+                    Buffer.MemoryCopy((byte*)data + row * width * size_of, (byte*)m_data_ptr + row * m_stride, m_stride, width * size_of);
+                Marshal.FreeHGlobal(data);
+            }
             m_bitmap = new System.Drawing.Bitmap(m_width, m_height, m_stride, m_pixel_format, m_data_ptr);
             m_rect = new System.Drawing.Rectangle(0, 0, m_width, m_height);
             m_scan_data = scan_data.Clone();
@@ -95,6 +103,7 @@ namespace ImageDisplay
         {
             if (m_data_ptr != IntPtr.Zero)
             {
+                m_bitmap.Dispose();
                 Marshal.FreeHGlobal(m_data_ptr);
                 m_data_ptr = IntPtr.Zero;
                 m_bitmap = null;

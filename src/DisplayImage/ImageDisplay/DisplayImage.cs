@@ -224,7 +224,6 @@ namespace ImageDisplay
                 catch (Exception)
                 {
                     //ignore out of view exceptions
-                    Refresh();
 
                 }
             }
@@ -269,6 +268,7 @@ namespace ImageDisplay
 
         protected override void OnSizeChanged(EventArgs e)
         {
+            base.OnSizeChanged(e);
             UpdateDisplayRect();
         }
 
@@ -389,7 +389,7 @@ namespace ImageDisplay
                 }
                 else
                 {
-                    caller.CurrentView = new Rectangle(xstart - (xend - nominal_xend), yend - (ystart - nominal_ystart),
+                    caller.CurrentView = new Rectangle(xstart - (xend - nominal_xend), 0,
                                                xend - xstart, ystart - yend);
                 }
             }
@@ -463,7 +463,8 @@ namespace ImageDisplay
                     var transform = new System.Windows.Media.TransformGroup();
                     transform.Children.Add(new System.Windows.Media.ScaleTransform(360.0 / m_data.Columns, -1.0));
                     transform.Children.Add(new System.Windows.Media.TranslateTransform(0, m_data.Rows));
-                    transform.Children.Add(new System.Windows.Media.ScaleTransform(1.0, (m_data.Y2 - m_data.Y1) / m_data.Rows));
+                    transform.Children.Add(new System.Windows.Media.ScaleTransform(Math.Sign(m_data.X2 - m_data.X1), (m_data.Y2 - m_data.Y1) / m_data.Rows));
+                    transform.Children.Add(new System.Windows.Media.TranslateTransform(m_data.X1, m_data.Y1));
                     transform.Children.Add(new System.Windows.Media.ScaleTransform(1.0, 0.001));
                     m_ruler.SetLabelScale(transform.Value);
                 }
