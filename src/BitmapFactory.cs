@@ -21,7 +21,7 @@ namespace ImageDisplay
         public static double [] m_sqrt_table;
         static int m_bitmap_width_height;
 
-        #region DLL INPORT
+        #region DLL IMPORT
         [DllImport("Kernel32.dll", EntryPoint = "RtlZeroMemory")]
         static extern void ZeroMemory(IntPtr dest, IntPtr size);
 
@@ -50,8 +50,8 @@ namespace ImageDisplay
             ScaledData sd = new ScaledData(geom_data);
             sd.Colors = palette;
 
-            System.Windows.Media.Color color_color = (System.Windows.Media.Color)System.Windows.Application.Current.FindResource("DarkGrayColor");
-            palette[palette.Count - 1] = Color.FromArgb(color_color.A, color_color.R, color_color.G, color_color.B);
+            System.Windows.Media.Color dark_gray_color = (System.Windows.Media.Color)System.Windows.Application.Current.FindResource("DarkGrayColor");
+            palette[palette.Count - 1] = Color.FromArgb(dark_gray_color.A, dark_gray_color.R, dark_gray_color.G, dark_gray_color.B);
 
 
             float current_value;
@@ -130,8 +130,8 @@ namespace ImageDisplay
 
         public static unsafe int* Get16ColorsBitmap(ScanData geom_data, int depth, int invert)
         {
-            System.Windows.Media.Color color_color = (System.Windows.Media.Color)System.Windows.Application.Current.FindResource("DarkGrayColor");
-            m_palette[m_palette.Count - 1] = Color.FromArgb(color_color.A, color_color.R, color_color.G, color_color.B);
+            System.Windows.Media.Color dark_gray_color = (System.Windows.Media.Color)System.Windows.Application.Current.FindResource("DarkGrayColor");
+            m_palette[m_palette.Count - 1] = Color.FromArgb(dark_gray_color.A, dark_gray_color.R, dark_gray_color.G, dark_gray_color.B);
             float *horizontal_data_ptr = geom_data.GetDataArray();
             int* int_bitmap_ptr = (int*)Marshal.AllocHGlobal(geom_data.Rows * geom_data.Columns * 4).ToPointer();
 
@@ -197,14 +197,14 @@ namespace ImageDisplay
 
         static BitmapFactory()
         {
-            System.Windows.Media.Color color_color = (System.Windows.Media.Color)System.Windows.Application.Current.FindResource("DarkGrayColor");
+            System.Windows.Media.Color dark_gray_color = (System.Windows.Media.Color)System.Windows.Application.Current.FindResource("DarkGrayColor");
             SetCircularBitmapWidthHeight(4096);
             m_palette = new List<System.Drawing.Color>{/*0*/ Color.FromArgb(0,0,160),      /*1*/Color.FromArgb(0,0,255),    /*2*/   Color.FromArgb(32,121,255), 
                                                        /*3*/ Color.FromArgb(1,222,254),   /*4*/Color.FromArgb(0,227,0),  /*5*/  Color.FromArgb(128,255,128),
                                                        /*6*/ Color.FromArgb(209,253,130), /*7*/Color.FromArgb(255,255,0),/*8*/  Color.FromArgb(254,216,1),
                                                        /*9*/ Color.FromArgb(254,147,105),/*10*/Color.FromArgb(241,67,1), /*11*/ Color.FromArgb(225,0,0),
                                                        /*12*/ Color.FromArgb(192,0,64),  /*13*/Color.FromArgb(179,0,0), /*14*/  Color.FromArgb(128,64,64),
-                                                         /*15 */Color.FromArgb(color_color.A, color_color.R, color_color.G, color_color.B)  };
+                                                         /*15 */Color.FromArgb(dark_gray_color.A, dark_gray_color.R, dark_gray_color.G, dark_gray_color.B)  };
         }
 
         public static void SetCircularBitmapWidthHeight(int width)
@@ -226,11 +226,11 @@ namespace ImageDisplay
         }
 
 
-        public static unsafe PanelImage CircularizeData(ScaledData data, int inner_locaion, bool dispose_of_scaled_data)
+        public static unsafe PanelImage CircularizeData(ScaledData data, int inner_location, bool dispose_of_scaled_data)
         {
             int bitmap_width_and_height = m_bitmap_width_height;
 
-            CircularBitmapUnitConverter convert = new CircularBitmapUnitConverter(data.Scan, bitmap_width_and_height, inner_locaion);
+            CircularBitmapUnitConverter convert = new CircularBitmapUnitConverter(data.Scan, bitmap_width_and_height, inner_location);
             PixelFormat pixelFormat = PixelFormat.Format8bppIndexed;
             PanelImage panel_image = new PanelImage(bitmap_width_and_height, bitmap_width_and_height, pixelFormat, 1, data.Scan, convert);
             byte *bitmap_ptr = (byte *)panel_image.GetDataArray().ToPointer();
@@ -264,10 +264,10 @@ namespace ImageDisplay
                 {
                     if (!(bitmap_y > rad_min && bitmap_x > rad_min && bitmap_x < rad_max && bitmap_y < rad_max))
                     {
-                        double _radius, _angle_bitmap;
-                        convert.ConvertBitmapToTrack(bitmap_x, bitmap_y, out _angle_bitmap, out _radius);
-                        if ((int)_radius > 0 && (int)_radius < data.Height)
-                            bitmap_ptr[start + bitmap_x] = geom_data_ptr[data.Width * (int)_radius + (int)_angle_bitmap];
+                        double column, row;
+                        convert.ConvertBitmapToTrack(bitmap_x, bitmap_y, out column, out row);
+                        if ((int)row > 0 && (int)row < data.Height)
+                            bitmap_ptr[start + bitmap_x] = geom_data_ptr[data.Width * (int)row + (int)column];
                     }
                 }
                 start += panel_image.Stride;

@@ -107,7 +107,7 @@ namespace ImageDisplay
         /// <summary>
         /// Allows the user to select a region by a press and hold of leftclick. 
         /// Regions are only full width across display i.e. the region start and end is along the radial dimension.
-        /// Callback returns true, start angle and end angle if a selection was made.
+        /// Callback returns true, start radius and end radius if a selection was made.
         /// Callback returns false, double.NaN, double.NaN if the selection was cancelled.
         /// </summary>
         public void StartFullWidthRectangleSelection(Action<bool, double, double> callback)
@@ -199,11 +199,11 @@ namespace ImageDisplay
             }
 
             m_ruler.SetDisplayRect(m_bitmap_dest_rectangle.Left, m_bitmap_dest_rectangle.Top, m_bitmap_dest_rectangle.Right, m_bitmap_dest_rectangle.Bottom);
-            int ystart = (int)m_ruler.GetXStart();
+            int xstart = (int)m_ruler.GetXStart();
             int yend = (int)m_ruler.GetYEnd();
             int width = (int)(m_ruler.GetXEnd() - m_ruler.GetXStart());
-            int heigth = (int)(m_ruler.GetYStart() - m_ruler.GetYEnd());
-            m_current_view = new Rectangle(ystart, yend, width, heigth);
+            int height = (int)(m_ruler.GetYStart() - m_ruler.GetYEnd());
+            m_current_view = new Rectangle(xstart, yend, width, height);
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -244,22 +244,22 @@ namespace ImageDisplay
 
             if (!double.IsNaN(m_selecting_region_start) && !double.IsNaN(m_selecting_region_end))
             {
-                double bx, sy;
-                m_coordinate_converter.ConvertPolarToBitmap(0.0, m_selecting_region_start, out bx, out sy);
-                sy = (int)m_ruler.ConvertYToDrawing(sy);
+                double start_x, start_y;
+                m_coordinate_converter.ConvertPolarToBitmap(0.0, m_selecting_region_start, out start_x, out start_y);
+                start_y = (int)m_ruler.ConvertYToDrawing(start_y);
 
-                double by, ey;
-                m_coordinate_converter.ConvertPolarToBitmap(0.0, m_selecting_region_end, out by, out ey);
-                ey = (int)m_ruler.ConvertYToDrawing(ey);
+                double end_x, end_y;
+                m_coordinate_converter.ConvertPolarToBitmap(0.0, m_selecting_region_end, out end_x, out end_y);
+                end_y = (int)m_ruler.ConvertYToDrawing(end_y);
 
-                if (sy > ey)
+                if (start_y > end_y)
                 {
-                    double temp = sy;
-                    sy = ey;
-                    ey = temp;
+                    double temp = start_y;
+                    start_y = end_y;
+                    end_y = temp;
                 }
 
-                e.Graphics.DrawRectangle(Pens.Black, 0, (int)sy, Width, (int)(ey - sy));
+                e.Graphics.DrawRectangle(Pens.Black, 0, (int)start_y, Width, (int)(end_y - start_y));
             }
 
             UpdateDrawing?.Invoke(e.Graphics, this);
@@ -491,13 +491,13 @@ namespace ImageDisplay
     {
         /// <summary>
         /// Converts a column and row of data into bitmap coordinates.
-        /// All indeces start at the top left of the array and the bitmap.
+        /// All indices start at the top left of the array and the bitmap.
         /// </summary>
         void ConvertTrackToBitmap(double column, double row, out double bitmap_x, out double bitmap_y);
 
         /// <summary>
         /// Converts a bitmap coordinate to a column and row value of a datapoint array.
-        /// All indeces start at the top left of the array and the bitmap.
+        /// All indices start at the top left of the array and the bitmap.
         /// </summary>
         void ConvertBitmapToTrack(int bitmap_x, int bitmap_y, out double column, out double row);
 

@@ -29,15 +29,15 @@ namespace ImageDisplay
                 System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.White);
 
                 double end = m_data.Y2;
-                double middle_start, middle_end;
-                m_coordinate_converter.ConvertPolarToBitmap(0, 0, out middle_start, out middle_end);
-                double text_start_diff, text_end_diff;
-                m_coordinate_converter.ConvertPolarToBitmap(0, end + 25000, out text_start_diff, out text_end_diff);
+                double middle_x, middle_y;
+                m_coordinate_converter.ConvertPolarToBitmap(0, 0, out middle_x, out middle_y);
+                double text_x, text_y;
+                m_coordinate_converter.ConvertPolarToBitmap(0, end + 25000, out text_x, out text_y);
 
-                middle_start = ((IDrawingTransform)m_ruler).ConvertXToDrawing(middle_start);
-                middle_end = ((IDrawingTransform)m_ruler).ConvertYToDrawing(middle_end);
-                text_start_diff = ((IDrawingTransform)m_ruler).ConvertXToDrawing(text_start_diff);
-                text_end_diff = ((IDrawingTransform)m_ruler).ConvertYToDrawing(text_end_diff);
+                middle_x = ((IDrawingTransform)m_ruler).ConvertXToDrawing(middle_x);
+                middle_y = ((IDrawingTransform)m_ruler).ConvertYToDrawing(middle_y);
+                text_x = ((IDrawingTransform)m_ruler).ConvertXToDrawing(text_x);
+                text_y = ((IDrawingTransform)m_ruler).ConvertYToDrawing(text_y);
 
                 for (int angle = 0; angle < 360; angle += 15)
                 {
@@ -49,7 +49,7 @@ namespace ImageDisplay
                     float half_height = size.Height / 2;
 
                     
-                    PointF[] points_points = new PointF[] { new PointF(half_width, half_height) };
+                    PointF[] center_points = new PointF[] { new PointF(half_width, half_height) };
 
 
                     double text_start_x, text_start_y, text_end_x, text_end_y;
@@ -58,24 +58,24 @@ namespace ImageDisplay
 
                     System.Drawing.Drawing2D.GraphicsState state = e.Graphics.Save();
                     System.Drawing.Drawing2D.Matrix rot_mat = new System.Drawing.Drawing2D.Matrix();
-                    rot_mat.Translate((float)text_start_diff, (float)text_end_diff, System.Drawing.Drawing2D.MatrixOrder.Append);
-                    rot_mat.Translate((float)-middle_start, (float)-middle_end, System.Drawing.Drawing2D.MatrixOrder.Append);
+                    rot_mat.Translate((float)text_x, (float)text_y, System.Drawing.Drawing2D.MatrixOrder.Append);
+                    rot_mat.Translate((float)-middle_x, (float)-middle_y, System.Drawing.Drawing2D.MatrixOrder.Append);
                     rot_mat.Rotate(-angle, System.Drawing.Drawing2D.MatrixOrder.Append);
-                    rot_mat.Translate((float)middle_start, (float)middle_end, System.Drawing.Drawing2D.MatrixOrder.Append);
-                    float repair = size.Height / 2;
+                    rot_mat.Translate((float)middle_x, (float)middle_y, System.Drawing.Drawing2D.MatrixOrder.Append);
+                    float y_offset = half_height;
                     if (angle > 90 && angle < 270)
                     {
-                        rot_mat.TransformPoints(points_points);
-                        rot_mat.Translate(-points_points[0].X, -points_points[0].Y, System.Drawing.Drawing2D.MatrixOrder.Append);
+                        rot_mat.TransformPoints(center_points);
+                        rot_mat.Translate(-center_points[0].X, -center_points[0].Y, System.Drawing.Drawing2D.MatrixOrder.Append);
                         rot_mat.Scale(-1, -1, System.Drawing.Drawing2D.MatrixOrder.Append);
-                        rot_mat.Translate(points_points[0].X, points_points[0].Y, System.Drawing.Drawing2D.MatrixOrder.Append);
+                        rot_mat.Translate(center_points[0].X, center_points[0].Y, System.Drawing.Drawing2D.MatrixOrder.Append);
                        
-                        repair = -repair;
+                        y_offset = -y_offset;
                     }
                     e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                     e.Graphics.Transform = rot_mat;
-                    e.Graphics.DrawString(text_val, font, pen.Brush, 0, -repair);
+                    e.Graphics.DrawString(text_val, font, pen.Brush, 0, -y_offset);
                     
                     e.Graphics.Restore(state);
                 }
