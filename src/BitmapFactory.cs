@@ -239,8 +239,7 @@ namespace ImageDisplay
             byte *geom_data_ptr = data.Data;
 
             ColorPalette bp = panel_image.Bitmap.Palette;
-            int iter;
-            for (iter = 0; iter < data.Colors.Count; iter++)
+            for (int iter = 0; iter < data.Colors.Count; iter++)
             {
                 bp.Entries[iter] = data.Colors[iter];
             }
@@ -290,8 +289,7 @@ namespace ImageDisplay
 
 
             System.Drawing.Imaging.ColorPalette bp = panel_image.Bitmap.Palette;
-            int iter;
-            for (iter = 0; iter < data.Colors.Count; iter++)
+            for (int iter = 0; iter < data.Colors.Count; iter++)
             {
                 bp.Entries[iter] = data.Colors[iter];
             }
@@ -315,7 +313,7 @@ namespace ImageDisplay
 
 
 
-                m_bitmap_conversion_matrix = new System.Windows.Media.ScaleTransform(direction * destination_bitmap_width / data.Columns, (double)destination_bitmap_height / (double)data.Rows).Value;
+                m_bitmap_conversion_matrix = new System.Windows.Media.ScaleTransform(direction * destination_bitmap_width / data.Columns, (double)destination_bitmap_height / data.Rows).Value;
                 m_bitmap_conversion_matrix.Translate(flip_x ? destination_bitmap_width : 0, 0);
                 m_bitmap_reversion_matrix = m_bitmap_conversion_matrix;
                 m_bitmap_reversion_matrix.Invert();
@@ -352,14 +350,12 @@ namespace ImageDisplay
 
             public double ConvertRadiusToBitmap(double radius)
             {
-                double bitmap_y = m_coordinate_conversion_matrix.M22 * radius;
-                return bitmap_y;
+                return m_coordinate_conversion_matrix.M22 * radius;
             }
 
             public double ConvertBitmapToRadius(double bitmap_y)
             {
-                double radius = m_coordinate_reversion_matrix.M22 * bitmap_y;
-                return radius;
+                return m_coordinate_reversion_matrix.M22 * bitmap_y;
             }
 
             public void ConvertBitmapToPolar(double bitmap_x, double bitmap_y, out double angle, out double radius)
@@ -445,11 +441,8 @@ namespace ImageDisplay
                 double x = radius * Math.Cos(angle * Math.PI / 180.0);
                 double y = radius * Math.Sin(angle * Math.PI / 180.0);
 
-                x = m_bitmap_conversion_matrix.M11 * x + m_bitmap_conversion_matrix.OffsetX;
-                y = m_bitmap_conversion_matrix.M22 * y + m_bitmap_conversion_matrix.OffsetY;
-
-                bitmap_x = x;
-                bitmap_y = y;
+                bitmap_x = m_bitmap_conversion_matrix.M11 * x + m_bitmap_conversion_matrix.OffsetX;
+                bitmap_y = m_bitmap_conversion_matrix.M22 * y + m_bitmap_conversion_matrix.OffsetY;
 
             }
 
@@ -474,19 +467,15 @@ namespace ImageDisplay
                 double y = radius_val * Math.Sin(angle * Math.PI / 180.0);
 
 
-                x = m_bitmap_conversion_matrix.M11 * x + m_bitmap_conversion_matrix.OffsetX;
-                y = m_bitmap_conversion_matrix.M22 * y + m_bitmap_conversion_matrix.OffsetY;
-
-                bitmap_x = x;
-                bitmap_y = y;
+                bitmap_x = m_bitmap_conversion_matrix.M11 * x + m_bitmap_conversion_matrix.OffsetX;
+                bitmap_y = m_bitmap_conversion_matrix.M22 * y + m_bitmap_conversion_matrix.OffsetY;
 
             }
 
             public double ConvertRadiusToBitmap(double radius)
             {
                 double bmp_y = (radius - m_radial_offset) * m_radial_scale;
-                double bmp_x = m_bitmap_conversion_matrix.M11 * bmp_y;
-                return bmp_x;
+                return m_bitmap_conversion_matrix.M11 * bmp_y;
             }
 
             public double ConvertBitmapToRadius(double diff)

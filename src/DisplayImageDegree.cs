@@ -41,7 +41,7 @@ namespace ImageDisplay
 
                 for (int angle = 0; angle < 360; angle += 15)
                 {
-                    string text_val = String.Format("{0}°", angle.ToString());
+                    string text_val = String.Format("{0}°", angle);
                     Font font = new Font("Tahoma", 14);
                     SizeF size = e.Graphics.MeasureString(text_val, font);
 

@@ -34,13 +34,12 @@ namespace ImageDisplay
 
         ~PanelImage()
         {
-            IntPtr data = m_data_ptr;
             System.Windows.Forms.MessageBox.Show("Panel Image not released." + Environment.NewLine + m_stack_trace);
         }
 
         public PanelImage(int width, int height, System.Drawing.Imaging.PixelFormat pixel_format, int size_of, ScanData data, IConvertBitmapCoordinates converter)
         {
-            m_stack_trace = System.Environment.StackTrace.ToString();
+            m_stack_trace = System.Environment.StackTrace;
 
             m_width = width;
             m_height = height;
@@ -56,7 +55,7 @@ namespace ImageDisplay
 
         public unsafe PanelImage(int width, int height, System.Drawing.Imaging.PixelFormat pixel_format, int size_of, ScanData scan_data, IConvertBitmapCoordinates converter, IntPtr data)
         {
-            m_stack_trace = System.Environment.StackTrace.ToString();
+            m_stack_trace = System.Environment.StackTrace;
 
 
             m_width = width;

@@ -23,13 +23,12 @@ namespace ImageDisplay
 
         ~ScaledData()
         {
-            IntPtr data = DataPtr;
             System.Windows.MessageBox.Show("Scaled Data not released." + Environment.NewLine + m_stack_trace);
         }
 
         public unsafe ScaledData(ScanDataLib.ScanData in_data)
         {
-            m_stack_trace = System.Environment.StackTrace.ToString();
+            m_stack_trace = System.Environment.StackTrace;
 
 
             Width = in_data.GetNumColumns();
